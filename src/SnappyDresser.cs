@@ -13,6 +13,8 @@ namespace Snappy_Dresser
     {
         public UniformItem(int ThingID, Color c)
         {
+            ID = ThingID;
+            Color = c;
         }
         public Color Color { get; set; }
         public int ID { get; set; }
