@@ -113,9 +113,10 @@ public class Pawn_JobTracker
 
     public void Tick()
     {
+        if (curToil == null)
+            return;
         ticksLeft--;
-        if (curToil != null)
-            Check();
+        Check();
     }
 
     private void NextToil()

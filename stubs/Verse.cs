@@ -86,15 +86,17 @@ public static class ContentFinder<T> where T : class
     // Only the size is read from the PNG header; the pixels stay blank.
     public static T Get(string itemPath, bool reportFailure = true)
     {
+        if (loaded.TryGetValue(itemPath, out var texture))
+            return texture as T;
         var file = LoadedModManager.folders.Select(f => Path.Combine(f, "Textures", itemPath + ".png")).FirstOrDefault(File.Exists);
-        if (!loaded.ContainsKey(itemPath) && file != null)
+        if (file == null)
         {
-            var header = File.ReadAllBytes(file).AsSpan();
-            loaded[itemPath] = new Texture2D(BinaryPrimitives.ReadInt32BigEndian(header[16..]), BinaryPrimitives.ReadInt32BigEndian(header[20..]));
+            if (reportFailure)
+                Console.Error.WriteLine($"Could not load {typeof(T).Name} at {itemPath}");
+            return null;
         }
-        if (file == null && reportFailure)
-            Console.Error.WriteLine($"Could not load {typeof(T).Name} at {itemPath}");
-        return loaded.GetValueOrDefault(itemPath) as T;
+        var header = File.ReadAllBytes(file).AsSpan();
+        return (loaded[itemPath] = new Texture2D(BinaryPrimitives.ReadInt32BigEndian(header[16..]), BinaryPrimitives.ReadInt32BigEndian(header[20..]))) as T;
     }
 }
 
