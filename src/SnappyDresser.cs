@@ -326,6 +326,7 @@ namespace Snappy_Dresser
                     restApparel.SetColor(c);
             else
                 a.SetColor(c);
+            UnityEngine.Object.Destroy(ctex);
         }
 
         private string SillyColourConvert(float f)

@@ -26,7 +26,15 @@ public record struct Rect(float x, float y, float width, float height)
     public bool Contains(Vector2 p) => p.x >= x && p.y >= y && p.x < x + width && p.y < y + height;
 }
 
-public class Texture
+public class Object
+{
+    // The stand-in holds no native memory, so there is nothing to free.
+    public static void Destroy(Object obj)
+    {
+    }
+}
+
+public class Texture : Object
 {
     public int width;
     public int height;
