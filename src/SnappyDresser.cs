@@ -48,7 +48,7 @@ namespace Snappy_Dresser
         private Toil Toils_GetUniform(Pawn pawn)
         {
 
-            var toil = null as Toil;
+            Toil toil = null;
             toil = new Toil
             {
                 initAction = delegate
@@ -72,7 +72,7 @@ namespace Snappy_Dresser
         private Toil Toils_UseDresser(Pawn pawn)
         {
 
-            var toil = null as Toil;
+            Toil toil = null;
             toil = new Toil
             {
                 initAction = delegate
@@ -139,7 +139,7 @@ namespace Snappy_Dresser
                         // the items are taller than the visible area.
                         var rect5 = new Rect(0f, 0f, rect3.width - 16f, pawn.apparel.WornApparelCount * row);
                         GUI.BeginGroup(rect3);
-                        scrollPos = GUI.BeginScrollView(new Rect(rect3.AtZero()), scrollPos, rect5);
+                        scrollPos = GUI.BeginScrollView(rect3.AtZero(), scrollPos, rect5);
                         var colour = new Color(0.15f, 0.15f, 0.15f);
                         foreach (var apparel in pawn.apparel.WornApparel)
                         {
@@ -178,8 +178,7 @@ namespace Snappy_Dresser
         /// </summary>
         public override void PreRemove()
         {
-            var graphics = pawn.drawer.renderer.graphics;
-            graphics.ResolveApparelGraphics();
+            pawn.drawer.renderer.graphics.ResolveApparelGraphics();
         }
 
         protected void ShowColourWindow(Apparel a)
@@ -265,12 +264,12 @@ namespace Snappy_Dresser
                 var Y = vec.y - rect1.y;
                 // Scales the click offset in the 200-unit-wide rect to a texel column. On a
                 // 256-wide texture, a click 100 units in gives column 128.
-                var x = (int) (X * (colourPicker.width / (rect1.width + 0f)));
+                var x = (int) (X * (colourPicker.width / rect1.width));
                 // Texture rows count up from the bottom while GUI y counts down from the top, so
                 // the offset is flipped before scaling. With a 200-pixel-tall rect and a
                 // 256-pixel-tall texture, a click 50 units down maps to row (200 - 50) * 1.28 =
                 // 192.
-                var y = (int) ((rect1.height - Y) * (colourPicker.height / (rect1.height + 0f)));
+                var y = (int) ((rect1.height - Y) * (colourPicker.height / rect1.height));
                 var pixel = colourPicker.GetPixel(x, y);
                 c = pixel;
             }
@@ -281,8 +280,8 @@ namespace Snappy_Dresser
                 var vec = Event.current.mousePosition;
                 var X = vec.x - rect2.x;
                 var Y = vec.y - rect2.y;
-                var x = (int) (X * (colourPresets.width / (rect2.width + 0f)));
-                var y = (int) ((rect2.height - Y) * (colourPresets.height / (rect2.height + 0f)));
+                var x = (int) (X * (colourPresets.width / rect2.width));
+                var y = (int) ((rect2.height - Y) * (colourPresets.height / rect2.height));
                 var pixel = colourPresets.GetPixel(x, y);
                 c = pixel;
             }
@@ -370,11 +369,9 @@ namespace Snappy_Dresser
             // Gives the dressing job as a direct player order targeting this wardrobe.
             Action action = () =>
             {
-                var job = new Job(GetDressed, this);
-                myPawn.playerController.TakeOrderedJob(job);
+                myPawn.playerController.TakeOrderedJob(new Job(GetDressed, this));
             };
-            var item = new FloatMenuOption("改变衣服的颜色.", action);
-            list.Add(item);
+            list.Add(new FloatMenuOption("改变衣服的颜色.", action));
             return list;
         }
 

@@ -20,9 +20,6 @@ public record struct Vector2(float x, float y)
 
 public record struct Rect(float x, float y, float width, float height)
 {
-    public Rect(Rect source) : this(source.x, source.y, source.width, source.height)
-    {
-    }
     public bool Contains(Vector2 p) => p.x >= x && p.y >= y && p.x < x + width && p.y < y + height;
 }
 
