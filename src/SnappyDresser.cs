@@ -128,42 +128,42 @@ namespace Snappy_Dresser
                 foreach (var a in pawn.apparel.WornApparel) ShowColourWindow(a);
 
             {
-                var num = 0;
+                var index = 0;
 
                 // buttons & scroll view
                 {
-                    var rect3 = new Rect(0f, 100f, inRect.width, inRect.height - 150f);
+                    var outRect = new Rect(0f, 100f, inRect.width, inRect.height - 150f);
 
                     {
                         // The content height is one row per worn item. The view only scrolls once
                         // the items are taller than the visible area.
-                        var rect5 = new Rect(0f, 0f, rect3.width - 16f, pawn.apparel.WornApparelCount * row);
-                        GUI.BeginGroup(rect3);
-                        scrollPos = GUI.BeginScrollView(rect3.AtZero(), scrollPos, rect5);
+                        var viewRect = new Rect(0f, 0f, outRect.width - 16f, pawn.apparel.WornApparelCount * row);
+                        GUI.BeginGroup(outRect);
+                        scrollPos = GUI.BeginScrollView(outRect.AtZero(), scrollPos, viewRect);
                         var colour = new Color(0.15f, 0.15f, 0.15f);
                         foreach (var apparel in pawn.apparel.WornApparel)
                         {
                             // Shades every other row to make the list easier to read. GUI.color is
                             // reset straight after so the shading does not tint the icons and
                             // labels.
-                            if (num % 2 == 0)
+                            if (index % 2 == 0)
                             {
                                 GUI.color = colour;
-                                GUI.DrawTexture(new Rect(0f, num * row, rect3.width, row), BaseContent.WhiteTex);
+                                GUI.DrawTexture(new Rect(0f, index * row, outRect.width, row), BaseContent.WhiteTex);
                                 GUI.color = Color.white;
                             }
 
-                            var icon = new Rect(0f, num * row, row, row);
+                            var icon = new Rect(0f, index * row, row, row);
                             Widgets.ThingIcon(icon, apparel);
                             Text.Font = GameFont.Tiny;
-                            var label = new Rect(row, num * row, rect3.width - 150f, row);
+                            var label = new Rect(row, index * row, outRect.width - 150f, row);
                             Widgets.Label(label, apparel.Label);
                             // Vertical offset 9 centres the 32-unit icon within the 50-unit row:
                             // (50 - 32) / 2 = 9.
-                            var rect7 = new Rect(rect3.width - row, num * row + 9f, 32f, 32f);
-                            if (Widgets.ImageButton(rect7, editIcon))
+                            var editRect = new Rect(outRect.width - row, index * row + 9f, 32f, 32f);
+                            if (Widgets.ImageButton(editRect, editIcon))
                                 ShowColourWindow(apparel);
-                            num++;
+                            index++;
                         }
                         GUI.EndScrollView(true);
                         GUI.EndGroup();
@@ -197,7 +197,7 @@ namespace Snappy_Dresser
     public class ColourUI : Layer_Window
     {
         private Apparel a;
-        private IEnumerable<Thing> a1;
+        private IEnumerable<Thing> apparelList;
         private Color c;
 
         private Texture2D colourPicker;
@@ -220,14 +220,14 @@ namespace Snappy_Dresser
             forcePause = true;
             this.a = a;
             c = a.DrawColor;
-            a1 = null;
+            apparelList = null;
         }
 
         /// <summary>
         /// Recolours several items at once. Unlike the single-item constructor, this one leaves
         /// drawPriority unset.
         /// </summary>
-        public ColourUI(IEnumerable<Thing> a1)
+        public ColourUI(IEnumerable<Thing> apparelList)
         {
             ctex = new Texture2D(100, 20);
             colourPicker = ContentFinder<Texture2D>.Get(@"UI/Colourpicker_Texture");
@@ -239,9 +239,9 @@ namespace Snappy_Dresser
             absorbAllInput = true;
             forcePause = true;
             // Starts from the first item's colour. An empty sequence throws here.
-            a = (Apparel) a1.First();
+            a = (Apparel) apparelList.First();
             c = a.DrawColor;
-            this.a1 = a1;
+            this.apparelList = apparelList;
         }
 
         protected override void FillWindow(Rect inRect)
@@ -320,8 +320,8 @@ namespace Snappy_Dresser
         /// </summary>
         public override void PreRemove()
         {
-            if (a1 != null)
-                foreach (Apparel restApparel in a1)
+            if (apparelList != null)
+                foreach (Apparel restApparel in apparelList)
                     restApparel.SetColor(c);
             else
                 a.SetColor(c);
